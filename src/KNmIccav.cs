@@ -150,20 +150,20 @@ namespace KNmIccavBD
 
         public Object AS_DataRequest(string ProviderName, Object Data)
         {
-            object[] parameters;
-            // Anything other than DBNull must already be an object[], otherwise the cast throws
-            // InvalidCastException, which reaches the general handler as a COMException.
-            if (!(Data is DBNull))
-                parameters = (Object[])Data;
-            else
-            {
-                parameters = new object[1];
-                parameters[0] = "";
-
-            }
-
+            object[] parameters = null;
             try
             {
+                // Anything other than DBNull must already be an object[], otherwise the cast throws
+                // InvalidCastException, which reaches the general handler as a COMException.
+                if (!(Data is DBNull))
+                    parameters = (Object[])Data;
+                else
+                {
+                    parameters = new object[1];
+                    parameters[0] = "";
+
+                }
+
                 //invoke webservice method
                 return com.AS_DataRequest(ProviderName, parameters);
                 

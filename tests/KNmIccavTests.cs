@@ -180,6 +180,7 @@ namespace KNmIccavBD.Tests
             string error;
             Assert.Contains("Sesión no iniciada", Assert.Throws<COMException>(() => Connect().GenerarRMT(new object[0])).Message);
             Assert.Throws<COMException>(() => new KNmIccav().BuscarFechaServidor());
+            Assert.Contains("System.InvalidCastException", Assert.Throws<COMException>(() => Login().AS_DataRequest("datos", 5)).Message);
 
             KNmIccav server = Login();
             standIn.Restart();
