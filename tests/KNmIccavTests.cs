@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using KNmIccavBD;
 using Xunit;
 
 namespace KNmIccavBD.Tests
@@ -36,12 +35,12 @@ namespace KNmIccavBD.Tests
             return server;
         }
 
-        static KNmIccav Login(string user = "ana")
+        static KNmIccav Login()
         {
             KNmIccav server = Connect();
             object dataOut;
             string error;
-            Assert.Equal(0, server.ProgramLogin(new object[] { user, "secreto" }, out dataOut, out error));
+            Assert.Equal(0, server.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error));
             return server;
         }
 
