@@ -46,9 +46,8 @@ namespace KNmIccavBD
             // Rebuilds the channel from the saved endpoint values and replays the last login
             // input; if no earlier Set_Appserver/ProgramLogin ran, both are still null.
             this.Set_Appserver(g_valueA, g_valueB);
-            // Only a login result of 1 is treated as failure here; a CommunicationException or
-            // timeout inside ProgramLogin returns 0, so a failed relogin goes unnoticed and the
-            // retried call fails on its own.
+            // A login result of 1, which a CommunicationException or timeout inside ProgramLogin
+            // also gives, is thrown as a COMException with the login's error text.
             if(this.ProgramLogin(g_data_in,out g_data_out,out g_Txterror)== 1)
                { throw new COMException(g_Txterror); }
         }
@@ -76,19 +75,15 @@ namespace KNmIccavBD
 
             catch(CommunicationException cex)
             {
-                // A dropped link is retried exactly once after reconnecting and logging in; a
-                // second failure escapes uncaught by this method.
+                // A dropped link or timeout reconnects and logs in again, but the delta is not sent
+                // again: it may have been applied before the failure.
                 InicializaServer();
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                //fix null issues
-                if (result == null) { return DBNull.Value; }
+                throw new System.Runtime.InteropServices.COMException(cex.GetType().FullName + Message);
             }
             catch (TimeoutException tex)
             {
                 InicializaServer();
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                //fix null issues
-                if (result == null) { return DBNull.Value; }
+                throw new System.Runtime.InteropServices.COMException(tex.GetType().FullName + Message);
             }
 
             catch (Exception ex) { throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + ex.Message); }
@@ -308,12 +303,13 @@ namespace KNmIccavBD
         #endregion
 
         /// <summary>
-        /// Each call replaces the channel without closing the previous one.
+        /// Each call aborts the previous channel, which may be faulted, and replaces it.
         /// </summary>
         public void Set_Appserver(string valueA,string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null) { ((IClientChannel)com).Abort(); }
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmIccavWCF>(valueA,valueB).Channel;
         }
        
@@ -322,8 +318,8 @@ namespace KNmIccavBD
         }
        
         /// <summary>
-        /// Returns 0 with the exception text in p_txtError on link or timeout errors rather than
-        /// throwing, and p_data_out becomes 0 instead of an array.
+        /// Returns 1, the failure code, with the exception text in p_txtError on link or timeout
+        /// errors rather than throwing, and p_data_out becomes 0 instead of an array.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -352,13 +348,13 @@ namespace KNmIccavBD
 
                 p_data_out = 0;
                 p_txtError = cex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException tex)
             {
                 p_data_out = 0;
                 p_txtError = tex.Message;
-                return 0;
+                return 1;
             }
 
             catch (Exception ex)
@@ -520,27 +516,15 @@ namespace KNmIccavBD
             catch (FaultException ex) { throw new System.Runtime.InteropServices.COMException(ex.Message); }
             catch (CommunicationException cex)
             {
-                // On a dropped link or timeout, reconnects, logs in again and reruns the statement
-                // once, so a statement that had reached the server before the failure may run
-                // twice.
+                // On a dropped link or timeout, reconnects and logs in again but does not rerun the
+                // statement, which may have reached the server before the failure.
                 InicializaServer();
-                object[] parameters = (Object[])pDataIN;
-                object[] outdata;
-                pStError = "";
-                int result = com.EjecutarSQL(parameters, out outdata, out pStError);
-                pDataOUT = outdata;
-                return result;
-                
+                throw new System.Runtime.InteropServices.COMException(cex.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException tex)
             {
                 InicializaServer();
-                object[] parameters = (Object[])pDataIN;
-                object[] outdata;
-                pStError = "";
-                int result = com.EjecutarSQL(parameters, out outdata, out pStError);
-                pDataOUT = outdata;
-                return result;
+                throw new System.Runtime.InteropServices.COMException(tex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex) { throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + ex.Message); }
         }

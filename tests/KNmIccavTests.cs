@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
 using Xunit;
 
 namespace KNmIccavBD.Tests
@@ -19,6 +23,29 @@ namespace KNmIccavBD.Tests
         }
 
         public void Dispose() { Host.Close(); }
+    }
+
+    /// <summary>Lets the server run the next call once armed, then drops its link before the reply goes out.</summary>
+    public class LostReply : IDispatchMessageInspector, IEndpointBehavior
+    {
+        public bool Armed;
+        public readonly List<string> Actions = new List<string>();
+
+        public object AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext)
+        {
+            Actions.Add(request.Headers.Action);
+            return OperationContext.Current.Channel;
+        }
+
+        public void BeforeSendReply(ref Message reply, object channel)
+        {
+            if (Armed) { Armed = false; ((ICommunicationObject)channel).Abort(); }
+        }
+
+        public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher dispatcher) { dispatcher.DispatchRuntime.MessageInspectors.Add(this); }
+        public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection parameters) { }
+        public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime runtime) { }
+        public void Validate(ServiceEndpoint endpoint) { }
     }
 
     // One class, so that the tests that share the host run one after another.
@@ -166,10 +193,30 @@ namespace KNmIccavBD.Tests
             standIn.Restart();
             Assert.NotNull(server.AS_GetRecords("reconectar", -1, out recsOut, 0, null, ref parameters, ref ownerData));
 
+            // A statement or delta whose reply is lost is not sent again; the next call runs on the new link.
             object dataOut;
             string error;
             standIn.Restart();
+            Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error)).Message);
             Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+
+            LostReply lostReply = new LostReply();
+            ServiceHost host = new ServiceHost(typeof(AppServer.AppServer));
+            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(ServiceReference.IKNmIccavWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://127.0.0.1:18091/" + StandIn.Service);
+            KactusDiscovery.KnownTypesBehavior.ApplyTo(endpoint.Contract);
+            endpoint.Behaviors.Add(lostReply);
+            host.Open();
+            server.Set_Appserver("127.0.0.1:18091", StandIn.Service);
+            server.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error);
+            lostReply.Armed = true;
+            Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { "INSERT" }, out dataOut, out error));
+            Assert.Single(lostReply.Actions, action => action.EndsWith("/EjecutarSQL"));
+
+            int errorCount;
+            lostReply.Armed = true;
+            Assert.Throws<COMException>(() => server.AS_ApplyUpdates("perdida", new object[] { new object[] { 1 } }, 0, out errorCount, ref ownerData));
+            Assert.Equal(1, server.AS_GetParams("perdida", ref ownerData));
+            host.Close();
         }
 
         [Fact]
@@ -187,7 +234,7 @@ namespace KNmIccavBD.Tests
 
             server = Login();
             standIn.Restart();
-            Assert.Equal(0, server.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error));
+            Assert.Equal(1, server.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error));
             Assert.NotEmpty(error);
         }
 
