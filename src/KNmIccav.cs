@@ -124,13 +124,13 @@ namespace KNmIccavBD
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
 
-            catch (CommunicationException cex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parameters, ref OwnerData);
                 Params = "";
             }
-            catch (TimeoutException tex)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parameters, ref OwnerData);
@@ -168,7 +168,7 @@ namespace KNmIccavBD
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
 
-            catch (CommunicationException cex)
+            catch (CommunicationException)
             {
                 // Only a dropped link is retried; a timeout here goes straight to the client with
                 // the session-expired message.
@@ -198,7 +198,7 @@ namespace KNmIccavBD
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
 
-            catch (CommunicationException cex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -226,7 +226,7 @@ namespace KNmIccavBD
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
 
-            catch (CommunicationException cex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -254,7 +254,7 @@ namespace KNmIccavBD
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
 
-            catch (CommunicationException cex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
