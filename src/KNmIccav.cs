@@ -15,7 +15,7 @@ namespace KNmIccavBD
     [ProgIdAttribute("KNmIccavBD.KNmIccav")]
     public class KNmIccav : IKNmIccav, IAppServer, IDisposable
     {
-        #region Methods.Container
+        #region Fields
         /// <summary>
         /// User-facing session-expired text appended to timeout and link errors instead of the
         /// exception message.
